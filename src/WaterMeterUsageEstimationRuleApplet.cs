@@ -168,8 +168,8 @@ namespace Welririx.MeterManagement.Water
 			{
 				// The filter pairs the event with the handler display name, so a formula with an
 				// empty name finds no handler.
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equals,	l_iHanEvent.EventKey));
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equals,	l_iUsageEstimateRule.ConditionFormula.HandlerDisplayName));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equal,	l_iHanEvent.EventKey));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equal,	l_iUsageEstimateRule.ConditionFormula.HandlerDisplayName));
 
 				l_res += l_iUsageEstimateRule.ConditionFormula.Load(l_iDBOperativeCollection);
 			}
@@ -188,8 +188,8 @@ namespace Welririx.MeterManagement.Water
 				// first. Otherwise the earlier event-key and name conditions would be combined
 				// with the new ones.
 				l_iDBOperativeCollection.Clear();
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equals,	l_iHanEvent.EventKey));
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equals,	l_iUsageEstimateRule.UsageEstimateFormula.HandlerDisplayName));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equal,	l_iHanEvent.EventKey));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equal,	l_iUsageEstimateRule.UsageEstimateFormula.HandlerDisplayName));
 
 				l_res += l_iUsageEstimateRule.UsageEstimateFormula.Load(l_iDBOperativeCollection);
 			}
@@ -204,8 +204,8 @@ namespace Welririx.MeterManagement.Water
 			if(l_iHanEvent.IsLoaded)
 			{
 				l_iDBOperativeCollection.Clear();
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equals,	l_iHanEvent.EventKey));
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equals,	l_iUsageEstimateRule.HighConditionFormula.HandlerDisplayName));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equal,	l_iHanEvent.EventKey));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equal,	l_iUsageEstimateRule.HighConditionFormula.HandlerDisplayName));
 
 				l_res += l_iUsageEstimateRule.HighConditionFormula.Load(l_iDBOperativeCollection);
 			}
@@ -219,8 +219,8 @@ namespace Welririx.MeterManagement.Water
 			if(l_iHanEvent.IsLoaded)
 			{
 				l_iDBOperativeCollection.Clear();
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equals,	l_iHanEvent.EventKey));
-				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equals,	l_iUsageEstimateRule.HighUsageEstimateFormula.HandlerDisplayName));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.Event.EventKey",			ComparisonOperator.Equal,	l_iHanEvent.EventKey));
+				l_iDBOperativeCollection.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerDisplayName",		ComparisonOperator.Equal,	l_iUsageEstimateRule.HighUsageEstimateFormula.HandlerDisplayName));
 
 				l_res += l_iUsageEstimateRule.HighUsageEstimateFormula.Load(l_iDBOperativeCollection);
 			}

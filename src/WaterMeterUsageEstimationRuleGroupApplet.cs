@@ -16,8 +16,8 @@ namespace Welririx.MeterManagement.Water
     {
 		#region private Constants...
         
-            private const string m_ESTIMATERULEGROUPMoniker = "Welririx.Metermanagement.Water.UsageEstimateRuleGroup";          
-            private const string m_ESTIMATERULEGROUPSMoniker = "Welririx.Metermanagement.Water.UsageEstimateRuleGroupCollection";
+            private const string m_ESTIMATERULEGROUPMoniker = "Welririx.MeterManagement.Water.UsageEstimateRuleGroup";          
+            private const string m_ESTIMATERULEGROUPSMoniker = "Welririx.MeterManagement.Water.UsageEstimateRuleGroupCollection";
             private const string m_FORMULAPOPUPMoniker = "Welririx.MeterManagement.Water.WaterMeterUsageEstimationFormulaPopupApplet";
             private const string m_USAGEESTIMATESETUPMoniker = "Welririx.MeterManagement.Water.UsageEstimateSetup";
             private const string m_CONDITIONFORMULAEvent = "WaterUsageEstimateCondition";          

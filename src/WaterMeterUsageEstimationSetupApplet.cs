@@ -16,8 +16,8 @@ namespace Welririx.MeterManagement.Water
     {
         #region Private_Const_Declarations
 
-        private const string m_USAGEESTIMATIONSETUPMoniker = "Welririx.Metermanagement.Water.UsageEstimationSetup";
-        private const string m_ESTIMATERULEGROUPSMoniker = "Welririx.Metermanagement.Water.UsageEstimateRuleGroupCollection";
+        private const string m_USAGEESTIMATIONSETUPMoniker = "Welririx.MeterManagement.Water.UsageEstimationSetup";
+        private const string m_ESTIMATERULEGROUPSMoniker = "Welririx.MeterManagement.Water.UsageEstimateRuleGroupCollection";
         private const string m_PAGEUrl = "WaterMeterUsageEstimateSetupPage.aspx";
         private const string m_TITLE = "Modify Usage Estimate Setup";
         private const int m_WIDTH = 434;
@@ -170,7 +170,7 @@ namespace Welririx.MeterManagement.Water
                         // added; any positive key updates the existing row.
                         if (l_objUsageEstimationSetup.UsageEstimationSetupKey <= 0)
                         {
-                            l_srResult += l_objUsageEstimationSetup.Add();
+                            l_srResult += l_objUsageEstimationSetup.AddUsageEstimationSetup();
                         }
                         else
                         {
