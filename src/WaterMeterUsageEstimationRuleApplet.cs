@@ -198,7 +198,7 @@ namespace Welririx.MeterManagement.Water
 			l_res += l_iHanEvent.Clear();
 			l_iHanEvent.ProductFamilyName				= Welririx.Core.Business.Moniker.GetFamilyName(m_USAGEESTIMATESETUPMoniker);
 			l_iHanEvent.BusinessObjectName				= Welririx.Core.Business.Moniker.GetCompName(m_USAGEESTIMATESETUPMoniker);
-			l_iHanEvent.Name							= m_CONDITIONFORMULAEvent;
+			l_iHanEvent.Name							= m_HIGHCONDITIONFORMULAEvent;
 
 			l_res += l_iHanEvent.Load();
 			if(l_iHanEvent.IsLoaded)
@@ -213,7 +213,7 @@ namespace Welririx.MeterManagement.Water
 			l_res += l_iHanEvent.Clear();
 			l_iHanEvent.ProductFamilyName				= Welririx.Core.Business.Moniker.GetFamilyName(m_USAGEESTIMATESETUPMoniker);
 			l_iHanEvent.BusinessObjectName				= Welririx.Core.Business.Moniker.GetCompName(m_USAGEESTIMATESETUPMoniker);
-			l_iHanEvent.Name							= m_ESTIMATIONFORMULAEvent;
+			l_iHanEvent.Name							= m_HIGHESTIMATIONFORMULAEvent;
 
 			l_res += l_iHanEvent.Load();
 			if(l_iHanEvent.IsLoaded)

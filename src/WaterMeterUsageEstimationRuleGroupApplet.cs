@@ -289,7 +289,7 @@ namespace Welririx.MeterManagement.Water
             l_enmResult += l_hanWelririxEvent.Clear();
             l_hanWelririxEvent.ProductFamilyName = Moniker.GetFamilyName(m_USAGEESTIMATESETUPMoniker);
             l_hanWelririxEvent.BusinessObjectName = Moniker.GetCompName(m_USAGEESTIMATESETUPMoniker);
-            l_hanWelririxEvent.Name = m_CONDITIONFORMULAEvent;
+            l_hanWelririxEvent.Name = m_HIGHCONDITIONFORMULAEvent;
             l_enmResult += l_hanWelririxEvent.Load();
 
             if (l_hanWelririxEvent.IsLoaded)
@@ -305,7 +305,7 @@ namespace Welririx.MeterManagement.Water
             l_enmResult += l_hanWelririxEvent.Clear();
             l_hanWelririxEvent.ProductFamilyName = Moniker.GetFamilyName(m_USAGEESTIMATESETUPMoniker);
             l_hanWelririxEvent.BusinessObjectName = Moniker.GetCompName(m_USAGEESTIMATESETUPMoniker);
-            l_hanWelririxEvent.Name = m_ESTIMATIONFORMULAEvent;
+            l_hanWelririxEvent.Name = m_HIGHESTIMATIONFORMULAEvent;
             l_enmResult += l_hanWelririxEvent.Load();
 
             if (l_hanWelririxEvent.IsLoaded)

@@ -267,11 +267,11 @@ namespace Welririx.UI.Web
 
         /// <summary>
         /// Writes the window's bound controls into their components, text to int or bool as the
-        /// property needs.
+        /// property needs. A hidden control is not on the page, so it holds no entry of the user's.
         /// </summary>
         private void WriteBack(AppletWindow p_objWindow)
         {
-            foreach (Control l_objControl in p_objWindow.Controls.Where(p_objControl => p_objControl.DataMember != null))
+            foreach (Control l_objControl in p_objWindow.Controls.Where(p_objControl => p_objControl.DataMember != null && p_objControl.Visible))
             {
                 object l_objOwner;
                 PropertyInfo l_objProperty = Member(p_objWindow.Applet, l_objControl.DataMember, out l_objOwner);

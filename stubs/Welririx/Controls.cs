@@ -82,7 +82,7 @@ namespace Welririx.UI.Web.Controls
 
         public override object Value
         {
-            get { return ViewUrl; }
+            get { return ViewUrl == null ? null : System.IO.Path.GetFileName(ViewUrl); }
         }
 
         internal override void SetText(string p_sText)
