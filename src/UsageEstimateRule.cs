@@ -83,11 +83,7 @@ namespace Welririx.MeterManagement.Water
             IsException = NullDefault.BoolDefault;
             ExceptionDescription = NullDefault.StringDefault;
             Result l_objResult = UsageEstimateRuleGroup.Clear();
-            foreach (WelririxEventHandler l_objFormula in Formulas())
-            {
-                l_objFormula.HandlerKey = NullDefault.IntDefault;
-                l_objFormula.HandlerDisplayName = NullDefault.StringDefault;
-            }
+            UsageEstimationData.ClearFormulas(Formulas());
             return l_objResult;
         }
 
@@ -147,13 +143,7 @@ namespace Welririx.MeterManagement.Water
 
         internal Result LoadFormulas()
         {
-            Result l_objResult = Result.Success;
-            WelririxEventHandler[] l_arrFormulas = Formulas();
-            for (int l_iIndex = 0; l_iIndex < l_arrFormulas.Length; l_iIndex++)
-            {
-                l_objResult += UsageEstimationData.LoadFormula(l_arrFormulas[l_iIndex], m_arrFormulaKeys[l_iIndex]);
-            }
-            return l_objResult;
+            return UsageEstimationData.LoadFormulas(Formulas(), m_arrFormulaKeys);
         }
 
         /// <summary>

@@ -87,11 +87,7 @@ namespace Welririx.MeterManagement.Water
             Description = NullDefault.StringDefault;
             ParentGroup.UsageEstimateRuleGroupKey = NullDefault.IntDefault;
             ParentGroup.UsageEstimateRuleGroupID = NullDefault.StringDefault;
-            foreach (WelririxEventHandler l_objFormula in Formulas())
-            {
-                l_objFormula.HandlerKey = NullDefault.IntDefault;
-                l_objFormula.HandlerDisplayName = NullDefault.StringDefault;
-            }
+            UsageEstimationData.ClearFormulas(Formulas());
             return Result.Success;
         }
 
@@ -154,13 +150,7 @@ namespace Welririx.MeterManagement.Water
 
         internal Result LoadFormulas()
         {
-            Result l_objResult = Result.Success;
-            WelririxEventHandler[] l_arrFormulas = Formulas();
-            for (int l_iIndex = 0; l_iIndex < l_arrFormulas.Length; l_iIndex++)
-            {
-                l_objResult += UsageEstimationData.LoadFormula(l_arrFormulas[l_iIndex], m_arrFormulaKeys[l_iIndex]);
-            }
-            return l_objResult;
+            return UsageEstimationData.LoadFormulas(Formulas(), m_arrFormulaKeys);
         }
 
         private WelririxEventHandler[] Formulas()

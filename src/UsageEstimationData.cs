@@ -117,20 +117,28 @@ namespace Welririx.MeterManagement.Water
         #region Formulas
 
         /// <summary>
-        /// Gives a formula stored as a handler key its display name, through the formula type.
+        /// Gives formulas stored as handler keys their display names, through the formula type.
         /// </summary>
-        internal static Result LoadFormula(WelririxEventHandler p_objFormula, int p_iHandlerKey)
+        internal static Result LoadFormulas(WelririxEventHandler[] p_arrFormulas, int[] p_arrHandlerKeys)
         {
             Result l_objResult = Result.Success;
-            p_objFormula.HandlerKey = p_iHandlerKey;
-            p_objFormula.HandlerDisplayName = NullDefault.StringDefault;
-            if (p_iHandlerKey != NullDefault.IntDefault)
+            for (int l_iIndex = 0; l_iIndex < p_arrFormulas.Length; l_iIndex++)
             {
-                DBOperativeCollection l_objFilters = new DBOperativeCollection();
-                l_objFilters.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerKey", ComparisonOperator.Equal, p_iHandlerKey));
-                l_objResult += p_objFormula.Load(l_objFilters);
+                p_arrFormulas[l_iIndex].HandlerKey = p_arrHandlerKeys[l_iIndex];
+                p_arrFormulas[l_iIndex].HandlerDisplayName = NullDefault.StringDefault;
+                if (p_arrHandlerKeys[l_iIndex] != NullDefault.IntDefault)
+                {
+                    DBOperativeCollection l_objFilters = new DBOperativeCollection();
+                    l_objFilters.Add(new IDOperativeByCommonID("Core", "EventHandler.HandlerKey", ComparisonOperator.Equal, p_arrHandlerKeys[l_iIndex]));
+                    l_objResult += p_arrFormulas[l_iIndex].Load(l_objFilters);
+                }
             }
             return l_objResult;
+        }
+
+        internal static void ClearFormulas(WelririxEventHandler[] p_arrFormulas)
+        {
+            LoadFormulas(p_arrFormulas, new int[p_arrFormulas.Length]);
         }
 
         internal static void CopyFormula(WelririxEventHandler p_objTarget, WelririxEventHandler p_objSource)

@@ -603,21 +603,22 @@ namespace Welririx.UI.Web
                 l_objControl.ValidationMessage = null;
             }
             WriteBack(p_objWindow);
-            Result l_objResult = p_fnWork();
+            Result l_objResult;
+            try
+            {
+                l_objResult = p_fnWork();
+            }
+            catch (Exception l_objException)
+            {
+                l_objResult = Failure("The action failed: " + ((l_objException as TargetInvocationException) == null ? l_objException : l_objException.InnerException));
+            }
             Display();
             return l_objResult;
         }
 
         private static Result Invoke(VisualApplet p_objApplet, MethodInfo p_objMethod, object[] p_objArgs)
         {
-            try
-            {
-                return (Result)p_objMethod.Invoke(p_objApplet, p_objArgs) ?? Result.Success;
-            }
-            catch (TargetInvocationException l_objException)
-            {
-                return Failure(p_objMethod.Name + " failed: " + l_objException.InnerException);
-            }
+            return (Result)p_objMethod.Invoke(p_objApplet, p_objArgs) ?? Result.Success;
         }
 
         #endregion

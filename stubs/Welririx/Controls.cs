@@ -273,8 +273,6 @@ namespace Welririx.UI.Web.Controls.DataControls
 {
     public enum GridSelMode
     {
-        None,
-        Single,
-        Multiple
+        None
     }
 }
