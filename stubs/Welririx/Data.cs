@@ -21,21 +21,18 @@ namespace Welririx.Core.Data
     }
 
     /// <summary>
-    /// A filter on one field: the last part of the field path names the column.
+    /// A filter on one field: the last part of the field path names the column. Equal is the only
+    /// operator, so the filter keeps no operator.
     /// </summary>
     public class IDOperativeByCommonID
     {
         public IDOperativeByCommonID(string p_sFamily, string p_sFieldPath, ComparisonOperator p_enmOperator, object p_objValue)
         {
-            Family = p_sFamily;
             FieldPath = p_sFieldPath;
-            Operator = p_enmOperator;
             Value = p_objValue;
         }
 
-        public string Family { get; private set; }
         public string FieldPath { get; private set; }
-        public ComparisonOperator Operator { get; private set; }
         public object Value { get; private set; }
 
         public string Column
