@@ -1560,7 +1560,7 @@ namespace Welririx.MeterManagement.Water
                     if (l_objResult.IsSuccess)
                     {
                         //Check if it is Default rule so that different context menu can be shown
-                        if (p_sNodeName == m_DEFAULT)
+                        if (p_bIsDefault)
                         {
                             l_objResult += CreateEstimationDefaultNodeContextMenu(l_sNodeID);
                         }

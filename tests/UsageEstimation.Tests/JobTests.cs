@@ -94,15 +94,17 @@ namespace UsageEstimation.Tests
         [Fact]
         public void EditingAGroupStoresItAndRenamesItsNode()
         {
+            int l_iFormula = AddFormula("WaterHighUsageEstimateCondition", "High read");
             Open();
             CreateGroup("Root", "G1");
 
-            Do("menu EG3_Root OnClickEditGroup", "set ebRuleGroupID G2", "set ebDescription Second", "click OnClickSave");
+            Do("menu EG3_Root OnClickEditGroup", "set ebRuleGroupID G2", "set ebDescription Second", "set ebHighConditionFormula High read", "click OnClickSave");
             UsageEstimateRuleGroup l_objGroup = new UsageEstimateRuleGroup { UsageEstimateRuleGroupKey = 3 };
             l_objGroup.LoadByKey();
 
             Assert.Contains("EG3_Root G2", Children("Root"));
             Assert.Equal("Second", l_objGroup.Description);
+            Assert.Equal(l_iFormula, l_objGroup.HighConditionFormula.HandlerKey);
         }
 
         [Fact]
@@ -189,12 +191,17 @@ namespace UsageEstimation.Tests
         [Fact]
         public void ARuleIsEditedFromTheTreeMenuAndFromTheGrid()
         {
+            int l_iCondition = AddFormula("WaterHighUsageEstimateCondition", "High read");
+            int l_iEstimate = AddFormula("WaterHighUsageEstimate", "Last high read");
             Open();
             CreateGroup("Root", "G1");
             CreateRule("EG3_Root", "R1");
 
-            Do("menu ER2_EG3_Root OnClickEditRule", "set ebDescription from menu", "click OnClickSave");
-            Assert.Equal("from menu", Rules().Cast<IUsageEstimateRule>().Single().Description);
+            Do("menu ER2_EG3_Root OnClickEditRule", "set ebDescription from menu", "set ebHighConditionFormula High read",
+                "set ebHighEstimationFormula Last high read", "click OnClickSave");
+            IUsageEstimateRule l_objRule = Rules().Cast<IUsageEstimateRule>().Single();
+            Assert.Equal("from menu", l_objRule.Description);
+            Assert.Equal(new[] { l_iCondition, l_iEstimate }, new[] { l_objRule.HighConditionFormula.HandlerKey, l_objRule.HighUsageEstimateFormula.HandlerKey });
             Do("node EG3_Root click", "grid grdEstimationRule edit 2", "set ebRuleID R9", "click OnClickSave");
             Assert.Equal("R9", Rules().Cast<IUsageEstimateRule>().Single().UsageEstimateRuleID);
             Assert.Contains("ER2_EG3_Root R9", Children("EG3_Root"));
