@@ -987,7 +987,7 @@ namespace Welririx.MeterManagement.Water
                     // parent group 1.
                     if (l_objTreeKeys.NodeType == NullDefault.StringDefault)
                     {
-                        l_objResult += LoadChildGroupNodes((1), l_sSelectedNodeID);
+                        l_objResult += LoadChildGroupNodes(1, l_sSelectedNodeID);
                     }
                     else if (l_objTreeKeys.NodeType == "EstimateGroup")
                     {
@@ -1885,7 +1885,7 @@ namespace Welririx.MeterManagement.Water
             string l_strMessage = Welririx.Core.Business.NullDefault.StringDefault;
 
 
-            l_objResult += Welririx.Core.ServerApplication.Strings.LoadLocalString(ref l_strMessage, (object)this, p_strMsgID);
+            l_objResult += Welririx.Core.ServerApplication.Strings.LoadLocalString(ref l_strMessage, this, p_strMsgID);
 
             if (l_objResult.IsSuccess)
             {

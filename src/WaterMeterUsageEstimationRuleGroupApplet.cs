@@ -576,8 +576,7 @@ namespace Welririx.MeterManagement.Water
                         l_enmResult += l_objUsageEstimateRuleGroup.LoadByKey();
                         if (l_enmResult.IsSuccess)
                         {                            
-                            object o = this.GetStateValue(m_ISDEFAULT);
-                            string l_strIsDefaultNode = Converter.CastToString(o);
+                            string l_strIsDefaultNode = Converter.CastToString(this.GetStateValue(m_ISDEFAULT));
 
                             // The stored default flag is compared with the literal "Default", the
                             // same text as the state key itself. The tree passes that node type

@@ -190,7 +190,7 @@ namespace Welririx.MeterManagement.Water
                 }
                 else
                 {
-                    l_srResult += new Result(this, (int)ResultCodesApplet.NULLComponent, 
+                    l_srResult += new Result(this, ResultCodesApplet.NULLComponent, 
                         ResultSeverity.Severe, 
                         "Null component Usage Estimation Setup in OnSaveClick().");
                 }
@@ -215,7 +215,7 @@ namespace Welririx.MeterManagement.Water
             }
             else
             {
-                l_sResult += new Result(this, (int)ResultCodesApplet.NULLComponent, 
+                l_sResult += new Result(this, ResultCodesApplet.NULLComponent, 
                     ResultSeverity.Severe, 
                     "Null component Usage Estimation Setup in LoadUsageEstimationSetup().");
             }
@@ -254,7 +254,7 @@ namespace Welririx.MeterManagement.Water
             }
             else
             {
-                l_sResult += new Result(this, (int)ResultCodesApplet.NOTFOUNDControl, 
+                l_sResult += new Result(this, ResultCodesApplet.NOTFOUNDControl, 
                     ResultSeverity.Severe, 
                     "Not found control Default Cycle Route in PupulateValuesInDropDown().");
             }
@@ -274,7 +274,7 @@ namespace Welririx.MeterManagement.Water
                 }
                 else
                 {
-                    l_sResult += new Result(this, (int)ResultCodesApplet.NOTFOUNDControl, 
+                    l_sResult += new Result(this, ResultCodesApplet.NOTFOUNDControl, 
                         ResultSeverity.Severe, 
                         "Not found control Default Single Cycle Route in PupulateValuesInDropDown().");
                 }
@@ -296,7 +296,7 @@ namespace Welririx.MeterManagement.Water
                 }
                 else
                 {
-                    l_sResult += new Result(this, (int)ResultCodesApplet.NOTFOUNDControl, 
+                    l_sResult += new Result(this, ResultCodesApplet.NOTFOUNDControl, 
                         ResultSeverity.Severe, 
                         "Not found control Default Non CycleRead Group Route in PupulateValuesInDropDown().");
                 }
@@ -318,7 +318,7 @@ namespace Welririx.MeterManagement.Water
                 }
                 else
                 {
-                    l_sResult += new Result(this, (int)ResultCodesApplet.NOTFOUNDControl, 
+                    l_sResult += new Result(this, ResultCodesApplet.NOTFOUNDControl, 
                         ResultSeverity.Severe, 
                         "Not found control Default Default Exchange Rule Group in PupulateValuesInDropDown().");
                 }
@@ -356,14 +356,14 @@ namespace Welririx.MeterManagement.Water
                 // a FAILEDOperation result.
                 if (false == l_srResult.IsSuccess)
                 {
-                    l_srResult += new Result(this, (int)ResultCodesApplet.FAILEDOperation,
+                    l_srResult += new Result(this, ResultCodesApplet.FAILEDOperation,
 					    ResultSeverity.Severe,
 					    "Display Message failed in DisplayMessage().");
                 }
             }
             else
             {
-                l_srResult += new Result(this, (int)ResultCodesApplet.FAILEDOperation,
+                l_srResult += new Result(this, ResultCodesApplet.FAILEDOperation,
 					ResultSeverity.Severe,
 					"Unable to read resource file in DisplayMessage().");
             }
@@ -403,14 +403,14 @@ namespace Welririx.MeterManagement.Water
                 }
                 else
                 {
-                    l_sResult += new Result(this, (int)ResultCodesApplet.NULLComponent, 
+                    l_sResult += new Result(this, ResultCodesApplet.NULLComponent, 
                         ResultSeverity.Severe, 
                         "Null component estimation rule group collection object in LoadValuesToDropDownControl().");
                 }
             }
             else
             {
-                l_sResult += new Result(this, (int)ResultCodesApplet.NULLComponent, 
+                l_sResult += new Result(this, ResultCodesApplet.NULLComponent, 
                     ResultSeverity.Severe, 
                     "Null component Usage estimation Setup in LoadValuesToDropDownControl().");
             }
