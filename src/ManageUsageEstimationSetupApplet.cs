@@ -1609,7 +1609,7 @@ namespace Welririx.MeterManagement.Water
             {
                 // The ViewAccessId values are access rights. Presumably, commands the user does
                 // not hold are hidden by the menu control.
-                l_objResultMenuModifyCommand.ViewAccessId = 9760;
+                l_objResultMenuModifyCommand.ViewAccessId = (int)MeterManagementWaterFunctionAccess.ModifyUsageEstimationSetup;
 
                 l_objResultMenuModifyCommand.ServerRuleParameter = l_sModifyEstimationSetup;
             }
@@ -1734,7 +1734,7 @@ namespace Welririx.MeterManagement.Water
             MenuCommand l_objResultMenuModifyCommand = new MenuCommand(l_sModifyEstimation, "OnClickEditGroup");
             if (l_objResultMenuModifyCommand != null)
             {
-                l_objResultMenuModifyCommand.ViewAccessId = 9760;
+                l_objResultMenuModifyCommand.ViewAccessId = (int)MeterManagementWaterFunctionAccess.ModifyUsageEstimationSetup;
 
                 l_objResultMenuModifyCommand.ServerRuleParameter = l_sModifyEstimation;
             }
@@ -1783,7 +1783,7 @@ namespace Welririx.MeterManagement.Water
             MenuCommand l_objResultMenuModifyCommand = new MenuCommand(l_sModifyEstimation, "OnClickEditGroup");
             if (l_objResultMenuModifyCommand != null)
             {
-                l_objResultMenuModifyCommand.ViewAccessId = 9760;
+                l_objResultMenuModifyCommand.ViewAccessId = (int)MeterManagementWaterFunctionAccess.ModifyUsageEstimationSetup;
                 l_objResultMenuModifyCommand.ServerRuleParameter = l_sModifyEstimation;
             }
             l_objMenuCommands.Add(l_objResultMenuModifyCommand);

@@ -8,6 +8,8 @@ namespace Welririx.MeterManagement.Water
     using Welririx.UI.Web;
     using Welririx.UI.Web.Controls;
     using Welririx.UI.Web.Events;
+    using Welririx.UI.Web.Controls.DataControls;
+    using Welririx.Core.Business.BusinessData;
 
 	/// <summary>
 	/// WaterMeterUsageEstimationRuleGroupApplet class.
@@ -418,7 +420,7 @@ namespace Welririx.MeterManagement.Water
             // All four popups share one close handler, which tells them apart by the event name
             // the popup sends back.
             l_enmResult += this.CallChildApplet(m_FORMULAPOPUPMoniker, new EventDelegate(this.OnCloseFormulaPopup), m_USAGEESTIMATESETUPMoniker,
-            m_CONDITIONFORMULAEvent, "Condition Formula Popup", 0, 0, 0);
+            m_CONDITIONFORMULAEvent, "Condition Formula Popup", (int)GridSelMode.None, (int)DBConnection.None, (int)SaveMode.None);
 
             return l_enmResult;
         }
@@ -432,7 +434,7 @@ namespace Welririx.MeterManagement.Water
             Result l_enmResult = Result.Success;
 
             l_enmResult += this.CallChildApplet(m_FORMULAPOPUPMoniker, new EventDelegate(this.OnCloseFormulaPopup), m_USAGEESTIMATESETUPMoniker,
-            m_HIGHCONDITIONFORMULAEvent, "Condition Formula Popup", 0, 0, 0);
+            m_HIGHCONDITIONFORMULAEvent, "Condition Formula Popup", (int)GridSelMode.None, (int)DBConnection.None, (int)SaveMode.None);
 
             return l_enmResult;
         }
@@ -446,7 +448,7 @@ namespace Welririx.MeterManagement.Water
             Result l_enmResult = Result.Success;
 
             l_enmResult += this.CallChildApplet(m_FORMULAPOPUPMoniker, new EventDelegate(this.OnCloseFormulaPopup), m_USAGEESTIMATESETUPMoniker,
-            m_ESTIMATIONFORMULAEvent, "Estimation Formula Popup", 0, 0, 0);
+            m_ESTIMATIONFORMULAEvent, "Estimation Formula Popup", (int)GridSelMode.None, (int)DBConnection.None, (int)SaveMode.None);
 
             return l_enmResult;
         }
@@ -460,7 +462,7 @@ namespace Welririx.MeterManagement.Water
             Result l_enmResult = Result.Success;
 
             l_enmResult += this.CallChildApplet(m_FORMULAPOPUPMoniker, new EventDelegate(this.OnCloseFormulaPopup), m_USAGEESTIMATESETUPMoniker,
-            m_HIGHESTIMATIONFORMULAEvent, "Estimation Formula Popup", 0, 0, 0);
+            m_HIGHESTIMATIONFORMULAEvent, "Estimation Formula Popup", (int)GridSelMode.None, (int)DBConnection.None, (int)SaveMode.None);
 
             return l_enmResult;
         }
