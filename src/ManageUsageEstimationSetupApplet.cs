@@ -594,8 +594,8 @@ namespace Welririx.MeterManagement.Water
 
                 // The shared CompList group component is reused and reloaded by key before it is
                 // deleted.
-                IUsageEstimateRuleGroup l_objPrRateTblRuleGroup = CompList.GetByID(m_USAGEESTIMATERULEGROUP) as IUsageEstimateRuleGroup;
-                if (l_objPrRateTblRuleGroup != null)
+                IUsageEstimateRuleGroup l_objUsageEstimateRuleGroup = CompList.GetByID(m_USAGEESTIMATERULEGROUP) as IUsageEstimateRuleGroup;
+                if (l_objUsageEstimateRuleGroup != null)
                 {
                     //get node id of tree
                     string l_sNodeID = NullDefault.StringDefault;
@@ -639,13 +639,13 @@ namespace Welririx.MeterManagement.Water
                                         // The group is loaded before deletion so that the
                                         // DeleteEstimateRuleGroup call below acts on the full
                                         // record.
-                                        l_objPrRateTblRuleGroup.UsageEstimateRuleGroupKey = l_objTreeKeys.GroupKey;
-                                        l_objResult += l_objPrRateTblRuleGroup.LoadByKey();
+                                        l_objUsageEstimateRuleGroup.UsageEstimateRuleGroupKey = l_objTreeKeys.GroupKey;
+                                        l_objResult += l_objUsageEstimateRuleGroup.LoadByKey();
 
                                         if (l_objResult.IsSuccess)
                                         {
                                             //Remove node
-                                            l_objResult += RemoveEstimateGroupNode(l_sNodeID, l_objPrRateTblRuleGroup);
+                                            l_objResult += RemoveEstimateGroupNode(l_sNodeID, l_objUsageEstimateRuleGroup);
                                         }
                                         else
                                         {
@@ -1494,16 +1494,16 @@ namespace Welririx.MeterManagement.Water
             // All four default group slots of the setup point at the same group key, and a new
             // setup record is added. This runs only when no "Default" group was found.
             Welririx.Core.Result l_objReturn = Welririx.Core.Result.Success;
-            IUsageEstimationSetup l_rxSetup = this.CompList.GetByID(m_ESTIMATESETUP) as IUsageEstimationSetup;
+            IUsageEstimationSetup l_objUsageEstimationSetup = this.CompList.GetByID(m_ESTIMATESETUP) as IUsageEstimationSetup;
 
-            if (l_rxSetup != null)
+            if (l_objUsageEstimationSetup != null)
             {
-                l_rxSetup.DefaultCycleRouteRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
-                l_rxSetup.DefaultSingleCycleRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
-                l_rxSetup.DefaultSingleNonCycleRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
-                l_rxSetup.DefaultExchangeRemoveRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
+                l_objUsageEstimationSetup.DefaultCycleRouteRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
+                l_objUsageEstimationSetup.DefaultSingleCycleRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
+                l_objUsageEstimationSetup.DefaultSingleNonCycleRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
+                l_objUsageEstimationSetup.DefaultExchangeRemoveRuleGroup.UsageEstimateRuleGroupKey = p_iGroupKey;
 
-                l_objReturn += l_rxSetup.AddUsageEstimationSetup();
+                l_objReturn += l_objUsageEstimationSetup.AddUsageEstimationSetup();
             }
             else
             {
@@ -2402,9 +2402,9 @@ namespace Welririx.MeterManagement.Water
         /// <summary>
         /// Function loads estimates by group Key
         /// </summary>
-        /// <param name="p_igGroupkey"></param>
+        /// <param name="p_iGroupKey"></param>
         /// <returns></returns>
-        private Result LoadRules(int p_igGroupkey)
+        private Result LoadRules(int p_iGroupKey)
         {
             Result l_objResult;
             l_objResult = Result.Success;
@@ -2413,7 +2413,7 @@ namespace Welririx.MeterManagement.Water
             IUsageEstimateRuleCollection l_objUsageEstimateRules = CompList.GetByID(m_USAGEESTIMATERULES) as IUsageEstimateRuleCollection;
             if (l_objUsageEstimateRules != null)
             {
-                l_objResult += l_objUsageEstimateRules.LoadChildRule(p_igGroupkey);
+                l_objResult += l_objUsageEstimateRules.LoadChildRule(p_iGroupKey);
 
                 if (l_objResult.IsNotSuccess)
                 {

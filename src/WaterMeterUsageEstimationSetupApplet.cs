@@ -31,7 +31,7 @@ namespace Welririx.MeterManagement.Water
         private const string m_DEFAULTCYCLEROUTEDropDownBox = "ddbDefaultCycleRoute";
         private const string m_DEFAULTSINGLECYCLEROUTEDropDownBox = "ddbDefaultSingleCycleRoute";
         private const string m_DEFAULTNONCYCLEREADGROUPDropDownBox = "ddbDefaultNonCycleReadGroup";
-        private const string m_EBDEFAULTEXCHRULEGROUPDropDownBox = "ddbDefaultExchRuleGroup";
+        private const string m_DEFAULTEXCHRULEGROUPDropDownBox = "ddbDefaultExchRuleGroup";
         private const string m_MAXCONESTIMATIONEditBox = "ebMaxConEstimation";
         private const string m_DEFAULT = "Default";
 
@@ -164,7 +164,7 @@ namespace Welririx.MeterManagement.Water
                         l_objUsageEstimationSetup.DefaultCycleRouteRuleGroup.UsageEstimateRuleGroupKey = Converter.CastToInt(GetControlValueContaining(m_DEFAULTCYCLEROUTEDropDownBox));
                         l_objUsageEstimationSetup.DefaultSingleCycleRuleGroup.UsageEstimateRuleGroupKey = Converter.CastToInt(GetControlValueContaining(m_DEFAULTSINGLECYCLEROUTEDropDownBox));
                         l_objUsageEstimationSetup.DefaultSingleNonCycleRuleGroup.UsageEstimateRuleGroupKey = Converter.CastToInt(GetControlValueContaining(m_DEFAULTNONCYCLEREADGROUPDropDownBox));
-                        l_objUsageEstimationSetup.DefaultExchangeRemoveRuleGroup.UsageEstimateRuleGroupKey = Converter.CastToInt(GetControlValueContaining(m_EBDEFAULTEXCHRULEGROUPDropDownBox));
+                        l_objUsageEstimationSetup.DefaultExchangeRemoveRuleGroup.UsageEstimateRuleGroupKey = Converter.CastToInt(GetControlValueContaining(m_DEFAULTEXCHRULEGROUPDropDownBox));
                         
                         // A key of zero or below means the setup has never been stored, so it is
                         // added; any positive key updates the existing row.
@@ -239,17 +239,17 @@ namespace Welririx.MeterManagement.Water
 
             // Each box is handled only if the one before was found, so a missing control stops the
             // later boxes from being filled for this group.
-            DropDownBox l_ebDefaultCycleRoute = base.FindControl(m_DEFAULTCYCLEROUTEDropDownBox) as DropDownBox;
+            DropDownBox l_ddbDefaultCycleRoute = base.FindControl(m_DEFAULTCYCLEROUTEDropDownBox) as DropDownBox;
 
-            if(l_ebDefaultCycleRoute != null)
+            if(l_ddbDefaultCycleRoute != null)
             {
                 // The key is stored as text; OnSaveClick converts it back with Converter.CastToInt
                 // when saving.
-                l_ebDefaultCycleRoute.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
+                l_ddbDefaultCycleRoute.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
 
                 if(p_objUsageEstimationSetup.DefaultCycleRouteRuleGroup.UsageEstimateRuleGroupKey == p_iEstimateGroupKey)
                 {
-                    l_ebDefaultCycleRoute.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
+                    l_ddbDefaultCycleRoute.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
                 }
             }
             else
@@ -261,15 +261,15 @@ namespace Welririx.MeterManagement.Water
 
             if(l_sResult.IsSuccess)
             {
-                DropDownBox l_ebDefaultSingleCycleRoute = base.FindControl(m_DEFAULTSINGLECYCLEROUTEDropDownBox) as DropDownBox;
+                DropDownBox l_ddbDefaultSingleCycleRoute = base.FindControl(m_DEFAULTSINGLECYCLEROUTEDropDownBox) as DropDownBox;
 
-                if(l_ebDefaultSingleCycleRoute != null)
+                if(l_ddbDefaultSingleCycleRoute != null)
                 {
-                    l_ebDefaultSingleCycleRoute.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
+                    l_ddbDefaultSingleCycleRoute.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
 
                     if(p_objUsageEstimationSetup.DefaultSingleCycleRuleGroup.UsageEstimateRuleGroupKey == p_iEstimateGroupKey)
                     {
-                        l_ebDefaultSingleCycleRoute.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
+                        l_ddbDefaultSingleCycleRoute.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
                     }
                 }
                 else
@@ -283,15 +283,15 @@ namespace Welririx.MeterManagement.Water
             // Non-cycle read group
             if(l_sResult.IsSuccess)
             {
-                DropDownBox l_ebDefaultNonCycleReadGroup = base.FindControl(m_DEFAULTNONCYCLEREADGROUPDropDownBox) as DropDownBox;
+                DropDownBox l_ddbDefaultNonCycleReadGroup = base.FindControl(m_DEFAULTNONCYCLEREADGROUPDropDownBox) as DropDownBox;
 
-                if(l_ebDefaultNonCycleReadGroup != null)
+                if(l_ddbDefaultNonCycleReadGroup != null)
                 {
-                    l_ebDefaultNonCycleReadGroup.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
+                    l_ddbDefaultNonCycleReadGroup.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
 
                     if(p_objUsageEstimationSetup.DefaultSingleNonCycleRuleGroup.UsageEstimateRuleGroupKey == p_iEstimateGroupKey)
                     {
-                        l_ebDefaultNonCycleReadGroup.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
+                        l_ddbDefaultNonCycleReadGroup.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
                     }
                 }
                 else
@@ -305,15 +305,15 @@ namespace Welririx.MeterManagement.Water
             if(l_sResult.IsSuccess)
             {
                 // Exchange remove rule group
-                DropDownBox l_ebDefaultExchRuleGroup = base.FindControl(m_EBDEFAULTEXCHRULEGROUPDropDownBox) as DropDownBox;
+                DropDownBox l_ddbDefaultExchRuleGroup = base.FindControl(m_DEFAULTEXCHRULEGROUPDropDownBox) as DropDownBox;
 
-                if(l_ebDefaultExchRuleGroup != null)
+                if(l_ddbDefaultExchRuleGroup != null)
                 {
-                    l_ebDefaultExchRuleGroup.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
+                    l_ddbDefaultExchRuleGroup.Items.Add(new DropDownItem(p_sEstimateGroupID, Converter.CastToString(p_iEstimateGroupKey), NullDefault.StringDefault));
 
                     if(p_objUsageEstimationSetup.DefaultExchangeRemoveRuleGroup.UsageEstimateRuleGroupKey == p_iEstimateGroupKey)
                     {
-                        l_ebDefaultExchRuleGroup.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
+                        l_ddbDefaultExchRuleGroup.SelectedValue = Converter.CastToString(p_iEstimateGroupKey);
                     }
                 }
                 else
