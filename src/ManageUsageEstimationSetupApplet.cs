@@ -234,12 +234,12 @@ namespace Welririx.MeterManagement.Water
         protected override Result InitialLoad()
         {
             Result l_objResult = Result.Success;
-            l_objResult += (base.InitialLoad());
+            l_objResult += base.InitialLoad();
 
             if (l_objResult.IsSuccess)
             {
                 //Set the tab title
-                l_objResult += base.SetViewTabTitle(("Usage Estimate Setup"));
+                l_objResult += base.SetViewTabTitle("Usage Estimate Setup");
 
                 if (l_objResult.IsSuccess)
                 {
@@ -305,7 +305,7 @@ namespace Welririx.MeterManagement.Water
                                 }
                             }
                             //Update Estimate rule info in the database
-                            l_objResult += (UpdateEstimateRules(l_objItem, l_objItem.CalculationOrder));
+                            l_objResult += UpdateEstimateRules(l_objItem, l_objItem.CalculationOrder);
                         }
 
                         //get current node id 
@@ -1145,7 +1145,7 @@ namespace Welririx.MeterManagement.Water
                         {
 
                             //Load child group node
-                            l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), l_sCurrentNodeID);
+                            l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, l_sCurrentNodeID);
                         }
                     }
                     else
@@ -1171,7 +1171,7 @@ namespace Welririx.MeterManagement.Water
                         if (l_objResult.IsSuccess)
                         {
                             //Load child group node
-                            l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), l_sCurrentNodeID);
+                            l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, l_sCurrentNodeID);
                         }
                     }
                     else
@@ -1250,7 +1250,7 @@ namespace Welririx.MeterManagement.Water
                             l_objResult += GetEstimationKeys(l_sCurrentNodeID, out l_objTreeKeys);
                             if (l_objResult.IsSuccess)
                             {
-                                l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), l_sCurrentNodeID);
+                                l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, l_sCurrentNodeID);
                             }
                         }
 
@@ -1303,7 +1303,7 @@ namespace Welririx.MeterManagement.Water
 
                             if (l_objResult.IsSuccess)
                             {
-                                l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), l_sCurrentNodeID);
+                                l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, l_sCurrentNodeID);
                             }
                             else
                             {
@@ -1337,7 +1337,7 @@ namespace Welririx.MeterManagement.Water
 
                         if (l_objResult.IsSuccess)
                         {
-                            l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), l_sCurrentNodeID);
+                            l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, l_sCurrentNodeID);
                         }
 
                     }
@@ -2587,7 +2587,7 @@ namespace Welririx.MeterManagement.Water
                         l_objResult += GetEstimationKeys(p_sNodeID, out l_objTreeKeys);
                         if (l_objResult.IsSuccess)
                         {
-                            l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), p_sNodeID);
+                            l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, p_sNodeID);
                         }
                     }
 
@@ -2724,7 +2724,7 @@ namespace Welririx.MeterManagement.Water
 
                         if (l_objResult.IsSuccess)
                         {
-                            l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), p_sNodeID);
+                            l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, p_sNodeID);
                         }
                     }
                     else
@@ -2739,7 +2739,7 @@ namespace Welririx.MeterManagement.Water
                             l_objResult += GetEstimationKeys(p_sNodeID, out l_objTreeKeys);
                             if (l_objResult.IsSuccess)
                             {
-                                l_objResult += LoadChildGroupNodes((l_objTreeKeys.GroupKey), p_sNodeID);
+                                l_objResult += LoadChildGroupNodes(l_objTreeKeys.GroupKey, p_sNodeID);
                             }
                         }
                     }
@@ -2784,10 +2784,10 @@ namespace Welririx.MeterManagement.Water
                 l_objResult += l_objUsageRuleColection.NextCalculationOrders(p_iGroupKey, p_iCalculationOrder);
                 if (l_objResult.IsSuccess)
                 {
-                    foreach (IUsageEstimateRule l_objTemp in l_objUsageRuleColection)
+                    foreach (IUsageEstimateRule l_objUsageRule in l_objUsageRuleColection)
                     {
-                        l_objTemp.CalculationOrder--;
-                        l_objResult += l_objTemp.UpdateUsageEstimateRule();
+                        l_objUsageRule.CalculationOrder--;
+                        l_objResult += l_objUsageRule.UpdateUsageEstimateRule();
                     }
                 }
                 else
